@@ -1,0 +1,25 @@
+namespace SimpleJSON
+{
+    /// <summary>
+    /// Explicit values start at 1, so the default 0 matches no node type.
+    /// </summary>
+    public enum JSONNodeType
+    {
+        Array = 1,
+        Object = 2,
+        String = 3,
+        Number = 4,
+        NullValue = 5,
+        Boolean = 6,
+        None = 7
+    }
+
+    /// <summary>
+    /// Compact or indented output.
+    /// </summary>
+    public enum JSONTextMode
+    {
+        Compact,
+        Indent
+    }
+}
