@@ -34,7 +34,7 @@ public class PatternArray {
 	/// Gives the sign of a sine at each frame: 1 for on, -1 for off, and 0 where the sine is
 	/// exactly zero.
 	/// </summary>
-	public int[] getPatternArrayFensaVel(double frequency, int duration, double fps, bool usePrecisePi)
+	public int[] getPatternArrayYuTe(double frequency, int duration, double fps, bool usePrecisePi)
 	{
 		double PI;
 		
