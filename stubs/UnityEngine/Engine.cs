@@ -12,7 +12,7 @@ namespace UnityEngine
     public static class Engine
     {
         private static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
-        private static readonly List<GameObject> scene = new List<GameObject>();
+        internal static readonly List<GameObject> scene = new List<GameObject>();
         private static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
         private static readonly List<IEnumerator> coroutines = new List<IEnumerator>();
         private static readonly Stopwatch clock = Stopwatch.StartNew();
