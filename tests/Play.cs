@@ -13,6 +13,8 @@ static class Play
     {
         Scenes.Register();
         Console.SetOut(output);
+        Engine.LoadScene("main");
+        Engine.Step();
     }
 
     public static string Output
