@@ -80,7 +80,9 @@ public static class Scenes
         });
         Engine.RegisterScene("android-mfssvep-validate", () =>
         {
-            new GameObject("Text").transform.SetParent(new GameObject("UITextWriter").AddComponent<UITextWriter>().transform, false);
+            GameObject writer = new GameObject("UITextWriter");
+            writer.AddComponent<UITextWriter>();
+            new GameObject("Text").AddComponent<Text>().transform.SetParent(writer.transform, false);
             new GameObject("Countdown").AddComponent<Text>();
             PieGraphMfssvepValidate pie = Pie(new GameObject("Canvas")).AddComponent<PieGraphMfssvepValidate>();
             pie.totalRingNum = 4;

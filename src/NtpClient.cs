@@ -25,8 +25,8 @@ public class NtpClient : MonoBehaviour
         //Setting the Leap Indicator, Version Number and Mode values
         ntpData[0] = 0x1B; //LI = 0 (no warning), VN = 3 (IPv4 only), Mode = 3 (Client Mode)
 
-        // Uses the first resolved address; DNS failure throws.
-        IPAddress[] addresses = Dns.GetHostEntry("time.windows.com").AddressList;
+        // Uses the first resolved address of the NTP_SERVER setting; DNS failure throws.
+        IPAddress[] addresses = Dns.GetHostEntry(Environment.GetEnvironmentVariable("NTP_SERVER") ?? "time.windows.com").AddressList;
 
         //The UDP port number assigned to NTP is 123
         IPEndPoint ipEndPoint = new IPEndPoint(addresses[0], 123);

@@ -469,7 +469,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
 
         evWriter = new EventWriter();
         // Event file names carry the local time, so each session writes a new file.
-        evWriter.InitFile(Application.persistentDataPath + @"\" + "event-" + DateTimeUtil.CurrentTimeString() + ".csv");
+        evWriter.InitFile(Application.persistentDataPath + "/" + "event-" + DateTimeUtil.CurrentTimeString() + ".csv");
 
         this.UITextWriter = GameObject.Find("UITextWriter").GetComponent<UITextWriter>();
         this.UITextWriter.SetText("Init");
