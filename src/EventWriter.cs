@@ -25,7 +25,7 @@ public class EventWriter
 
     public void InitMqtt()
     {
-        mqttClient = new MyMqttClient(MQTT_BROKER_IP_ADDRESS);
+        mqttClient = new MyMqttClient(Environment.GetEnvironmentVariable("MQTT_BROKER_IP_ADDRESS") ?? MQTT_BROKER_IP_ADDRESS);
         mqttClient.Connect();
         this.isStreamMqtt = true;
     }

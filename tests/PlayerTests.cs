@@ -104,6 +104,7 @@ public class PlayerTests
     [InlineData("start_stimuli mfssvep rec 1 1 1 2 left false 2 4,4, 40,10, 8,9,10,11,12,13,14,15, 60 60 100 0 0 0 0", "Canvas")]
     [InlineData("start_stimuli contrast_sensitivity_gabor rec 1 1 1 1 left false 0 0 0 0 1.0 90", "gabor_patch")]
     [InlineData("start_stimuli mfssvep_validate left false 0 0 0 0", "Canvas")]
+    [InlineData("start_stimuli phone_dial left false 0 0 0 0", "Canvas")]
     public void EyePositionMessagesMoveTheStimulusAndStopReturnsToBlank(string start, string stimulus)
     {
         Play.Start("Blank");
