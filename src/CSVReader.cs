@@ -24,7 +24,7 @@ public class CSVReader
 
             string[] values = line.Split(',');
             Dictionary<string, object> row = new Dictionary<string, object>();
-            for (int j = 0; j < header.Length && j < values.Length; j++)
+            for (int j = 0; j < header.Length; j++)
             {
                 row[header[j]] = values[j];
             }
