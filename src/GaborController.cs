@@ -239,6 +239,7 @@ public class GaborController : MonoBehaviour
 				print("Stopping gabor stimuli!");
 				print("Loading Blank placeholder scene...");
 				Main.bluetoothSppServer.Call("SendStopStimuliResponse", new object[] {true});
+				Main.bluetoothSppServer.Call("ClearData");
 				// The scene load takes effect at the end of the frame, so the state switch below
 				// still runs once.
 				SceneManager.LoadScene("Blank");

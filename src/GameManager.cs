@@ -157,6 +157,7 @@ public class GameManager : MonoBehaviour
                 print("Loading Blank placeholder scene...");
 
                 Main.bluetoothSppServer.Call("SendStopStimuliResponse", true);
+                Main.bluetoothSppServer.Call("ClearData");
 
                 SceneManager.LoadScene("Blank");
             }

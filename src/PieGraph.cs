@@ -348,6 +348,7 @@ public class PieGraph : MonoBehaviour
                 print("Loading Blank placeholder scene...");
 
                 Main.bluetoothSppServer.Call("SendStopStimuliResponse", true);
+                Main.bluetoothSppServer.Call("ClearData");
 
                 UnityEngine.SceneManagement.SceneManager.LoadScene("Blank");
             }

@@ -1119,6 +1119,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                 // Sends the stop response before the scene load. The load takes effect at the end
                 // of the frame, so the rest of this Update still runs once.
                 Main.bluetoothSppServer.Call("SendStopStimuliResponse", true);
+                Main.bluetoothSppServer.Call("ClearData");
                 SceneManager.LoadScene("Blank");
             }
         }

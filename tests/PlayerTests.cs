@@ -119,8 +119,10 @@ public class PlayerTests
         Assert.Equal(new Vector3(-1 + 6.65f, 0.5f, 0).ToString(), Play.Find<Transform>(stimulus).position.ToString());
 
         Play.Send("stop_stimuli");
-        Play.Frames(1);
+        Play.Frames(2);
         Assert.Contains("stop_stimuli_response true", Play.Output);
         Assert.Equal("Blank", Engine.CurrentScene);
+        Assert.False(Scenes.Phone.HasData());
+        Assert.DoesNotContain("Exception", Play.Output.Split("stop_stimuli_response true")[1]);
     }
 }
