@@ -16,7 +16,7 @@ public class DateTimeUtil {
 	public static int NtpOffset { get; set; }
 	public static long CurrentTimeMicrosNTP { 
 		get {
-			return CurrentTimeMicros + NtpOffset;
+			return CurrentTimeMicros - NtpOffset * 1000L;
 		}
 	}
 

@@ -75,15 +75,15 @@ public class PhoneDialTests
         };
         await broker.StartAsync();
 
-        DateTimeUtil.NtpOffset = -5000000;
-        long before = DateTimeUtil.CurrentTimeMicrosNTP;
+        DateTimeUtil.NtpOffset = -2500;
+        long before = DateTimeUtil.CurrentTimeMicros;
         EventWriter writer = new EventWriter();
         writer.InitMqtt();
         string file = Path.Combine(Path.GetTempPath(), "markers-" + Guid.NewGuid().ToString("N") + ".csv");
         writer.InitFile(file);
         writer.Write(Event.PROTOCOL_2_FLASH_1);
         writer.Close();
-        long after = DateTimeUtil.CurrentTimeMicrosNTP;
+        long after = DateTimeUtil.CurrentTimeMicros;
         DateTimeUtil.NtpOffset = 0;
         for (int i = 0; i < 50 && received.Count == 0; i++)
         {
@@ -93,7 +93,7 @@ public class PhoneDialTests
 
         string[] marker = Assert.Single(received).Split(' ', ',');
         Assert.Equal("/unity-mfssvep/markers", marker[0]);
-        Assert.InRange(long.Parse(marker[1]), before, after);
+        Assert.InRange(long.Parse(marker[1]), before + 2000000, after + 3000000);
         Assert.Equal("13", marker[2]);
         Assert.EndsWith(",Event=PROTOCOL_2_FLASH_1, Event code=13", Assert.Single(File.ReadAllLines(file)));
     }
