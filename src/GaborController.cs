@@ -208,8 +208,9 @@ public class GaborController : MonoBehaviour
 			if (String.Compare("visual_stimuli_left_eye_pos", command) == 0)
 			{
 				args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
-				// float.Parse uses the current culture and throws on malformed text or fewer than
-				// two parameters. The command is then not cleared.
+				// Cleared before parsing, so the command runs once and not on every frame, even when
+				// float.Parse throws on malformed text or fewer than two parameters.
+				Main.bluetoothSppServer.Call("ClearData");
 				float xPos = float.Parse(args[0]);
 				float yPos = float.Parse(args[1]);
 
@@ -217,13 +218,11 @@ public class GaborController : MonoBehaviour
 				print("left eye yPos: " + yPos);
 				
 				TranslateGaborPatchLeft(xPos, yPos);
-
-				// Clears the command after handling it, so it runs once and not on every frame.
-				Main.bluetoothSppServer.Call("ClearData");
 			}
 			else if (String.Compare("visual_stimuli_right_eye_pos", command) == 0)
 			{
 				args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
+				Main.bluetoothSppServer.Call("ClearData");
 				float xPos = float.Parse(args[0]);
 				float yPos = float.Parse(args[1]);
 
@@ -231,8 +230,6 @@ public class GaborController : MonoBehaviour
 				print("right eye yPos: " + yPos);
 				
 				TranslateGaborPatchRight(xPos, yPos);
-
-				Main.bluetoothSppServer.Call("ClearData");
 			}
 			else if (String.Compare("stop_stimuli", command) == 0)
 			{

@@ -126,6 +126,7 @@ public class GameManager : MonoBehaviour
             if (string.Compare("visual_stimuli_left_eye_pos", command) == 0)
             {
                 args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
+                Main.bluetoothSppServer.Call("ClearData");
 
                 float xPos = float.Parse(args[0]);
                 float yPos = float.Parse(args[1]);
@@ -134,12 +135,11 @@ public class GameManager : MonoBehaviour
                 print("left eye yPos: " + yPos);
 
                 TranslateLeftEye(xPos, yPos);
-
-                Main.bluetoothSppServer.Call("ClearData");
             }
             else if(string.Compare("visual_stimuli_right_eye_pos", command) == 0)
             {
                 args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
+                Main.bluetoothSppServer.Call("ClearData");
 
                 float xPos = float.Parse(args[0]);
                 float yPos = float.Parse(args[1]);
@@ -148,8 +148,6 @@ public class GameManager : MonoBehaviour
                 print("right eye yPos: " + yPos);
 
                 TranslateRightEye(xPos, yPos);
-
-                Main.bluetoothSppServer.Call("ClearData");
             }
             else if(string.Compare("stop_stimuli", command) == 0)
             {

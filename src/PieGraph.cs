@@ -314,9 +314,10 @@ public class PieGraph : MonoBehaviour
             if (string.Compare("visual_stimuli_left_eye_pos", command) == 0)
             {
                 args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
+                // Clears the command first, so that it is not handled again on the next frame even
+                // when float.Parse throws on text that is not a number or on fewer than two arguments.
+                Main.bluetoothSppServer.Call("ClearData");
 
-                // float.Parse uses the device culture and throws when the text is not a number or
-                // fewer than two arguments arrive.
                 float xPos = float.Parse(args[0]);
                 float yPos = float.Parse(args[1]);
 
@@ -324,13 +325,11 @@ public class PieGraph : MonoBehaviour
                 print("left eye yPos: " + yPos);
 
                 TranslateLeftEye(xPos, yPos);
-
-                // Clears the command so that it is not handled again on the next frame.
-                Main.bluetoothSppServer.Call("ClearData");
             }
             else if (string.Compare("visual_stimuli_right_eye_pos", command) == 0)
             {
                 args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
+                Main.bluetoothSppServer.Call("ClearData");
 
                 float xPos = float.Parse(args[0]);
                 float yPos = float.Parse(args[1]);
@@ -339,8 +338,6 @@ public class PieGraph : MonoBehaviour
                 print("right eye yPos: " + yPos);
 
                 TranslateRightEye(xPos, yPos);
-
-                Main.bluetoothSppServer.Call("ClearData");
             }
             else if (string.Compare("stop_stimuli", command) == 0)
             {

@@ -1084,6 +1084,8 @@ public class PieGraphMfssvepValidate : MonoBehaviour
             if (String.Compare("visual_stimuli_left_eye_pos", command) == 0)
             {
                 args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
+                // Clears the received command so it is not applied again on the next frame.
+                Main.bluetoothSppServer.Call("ClearData");
                 // Both parameters must parse as floats. Anything else makes float.Parse throw, and
                 // the rest of this frame's update is skipped.
                 float xPosOffset = float.Parse(args[0]);
@@ -1093,14 +1095,12 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                 print("left eye yPos: " + yPosOffset);
 
                 this.TranslateLeftEye(xPosOffset, yPosOffset);
-
-                // Clears the received command so it is not applied again on the next frame.
-                Main.bluetoothSppServer.Call("ClearData");
             }
             else
             if (String.Compare("visual_stimuli_right_eye_pos", command) == 0)
             {
                 args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
+                Main.bluetoothSppServer.Call("ClearData");
                 float xPosOffset = float.Parse(args[0]);
                 float yPosOffset = float.Parse(args[1]);
 
@@ -1108,8 +1108,6 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                 print("right eye yPos: " + yPosOffset);
 
                 this.TranslateRightEye(xPosOffset, yPosOffset);
-
-                Main.bluetoothSppServer.Call("ClearData");
             }
             else
             if (String.Compare("stop_stimuli", command) == 0)

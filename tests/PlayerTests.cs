@@ -110,6 +110,9 @@ public class PlayerTests
         Play.Start("Blank");
         Play.Send(start);
         Play.Frames(2);
+        Play.Send("visual_stimuli_left_eye_pos 1");
+        Play.Frames(1);
+        Assert.False(Scenes.Phone.HasData());
 
         Play.Send("visual_stimuli_left_eye_pos 1 2");
         Play.Frames(1);
