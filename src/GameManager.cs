@@ -204,8 +204,11 @@ public class GameManager : MonoBehaviour
                             epochCounter++;
 
                             // An onset marker is also written here, so each later epoch start is
-                            // marked even without a state change.
-                            evWriter.Write(Event.VS_PHONEDIAL_ONSET);
+                            // marked even without a state change; none follows the last epoch.
+                            if (epochCounter < totalEpoch)
+                            {
+                                evWriter.Write(Event.VS_PHONEDIAL_ONSET);
+                            }
 
                             frameCounter = 1;
                             evaluateState = true;

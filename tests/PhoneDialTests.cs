@@ -33,7 +33,7 @@ public class PhoneDialTests
                      File.ReadAllLines("sequences.csv"));
         string epoch = string.Concat(PatternArrayGenerator.GetPatternArraySineWave(7, 5, 60.0, false).Select(v => v > 0 ? 'E' : '-'));
         Assert.Matches("^E{120}(" + epoch + "){3}", frames.ToString());
-        Assert.Equal(new[] { "1", "1", "1", "1" }, Regex.Matches(Play.Output, "LSL vep-phonedial-marker: (.*)").Select(m => m.Groups[1].Value));
+        Assert.Equal(new[] { "1", "1", "1" }, Regex.Matches(Play.Output, "LSL vep-phonedial-marker: (.*)").Select(m => m.Groups[1].Value));
     }
 
     [Fact]
