@@ -58,7 +58,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
 
     public float IDLE_DURATION_SEC = 1f;
 
-    public int STIMULI_TOTAL_EPOCH = 5;
+    public int STIMULI_TOTAL_EPOCH = 18;
 
     public string STIMULI_CHIP_SEQUENCE_ALGORITHM = "SineWave";
 

@@ -27,7 +27,6 @@ public class ValidateTests
         pie.PROTOCOL_2_CENTER_SHOW_DURATION_SEC = 0.03f;
         pie.PERIPHERAL_TEST_START_SEC = 0.05f;
         pie.PERIPHERAL_TEST_DURATION_SEC = 0.05f;
-        pie.STIMULI_TOTAL_EPOCH = 18;
         return pie;
     }
 
@@ -58,11 +57,20 @@ public class ValidateTests
         Play.Send("key UpArrow");
         Play.Frames(1);
         Assert.Equal(1.01f, Play.Find<Transform>("Canvas").localScale.x, 4);
-        Play.Until(() => Engine.CurrentScene == "Blank", 10000);
+        HashSet<int> trialsWithStimulus = new HashSet<int>();
+        for (int i = 0; i < 10000 && Engine.CurrentScene != "Blank"; i++)
+        {
+            Play.Frames(1);
+            if (Play.All<Wedge>("pie").Any(w => w.Image.color.Equals(Color.white)))
+            {
+                trialsWithStimulus.Add(Regex.Matches(log.text, "Current trial=").Count);
+            }
+        }
 
         Assert.Contains("screen: 1\nscreen: 0\nscreen: \n", Play.Output);
         string[] trials = Regex.Matches(log.text, "Current trial=(.*)").Select(m => m.Groups[1].Value).ToArray();
         Assert.Equal(18, trials.Length);
+        Assert.Equal(Enumerable.Range(1, 18), trialsWithStimulus.Order());
         Assert.Matches("SESSION END!(.|\n)*screen: End of Session!(.|\n)*stop_stimuli_response true", Play.Output);
         string[] events = File.ReadAllLines(Directory.GetFiles(Directory.GetCurrentDirectory(), "event-*.csv").Single());
         Assert.Equal(trials.SelectMany(Markers), events.Select(line => int.Parse(line.Split("Event code=")[1])));
