@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 public static class Randomizer
 {
 	/// <summary>
-	/// Fisher-Yates shuffle in place; one random byte per step limits lists to 256 items.
+	/// Fisher-Yates shuffle in place; four random bytes per step.
 	/// </summary>
 	public static void Shuffle<T>(this IList<T> list)
     {
@@ -13,10 +13,10 @@ public static class Randomizer
 	    int n = list.Count;
 	    while (n > 1)
 	    {
-	        byte[] box = new byte[1];
+	        byte[] box = new byte[4];
 	        do provider.GetBytes(box);
-	        while (!(box[0] < n * (Byte.MaxValue / n)));
-	        int k = (box[0] % n);
+	        while (!(BitConverter.ToUInt32(box, 0) < n * (UInt32.MaxValue / n)));
+	        int k = (int)(BitConverter.ToUInt32(box, 0) % n);
 	        n--;
 	        T value = list[k];
 	        list[k] = list[n];

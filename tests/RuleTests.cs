@@ -1,12 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class RuleTests
 {
+    /// <summary>Runs the work on another thread and fails, rather than hangs, when it does not end within five seconds.</summary>
+    private static T Ends<T>(Func<T> work)
+    {
+        Task<T> task = Task.Run(work);
+        Assert.True(task.Wait(5000), "did not end");
+        return task.Result;
+    }
+
     [Fact]
     public void OnFramePatternsMarkOneFrameInEveryFpsOverHzAndNoneAtZeroHz()
     {
@@ -53,6 +62,15 @@ public class RuleTests
         Assert.Equal(new[] { 1f, 2f }, rows[0]);
         Assert.Equal(new[] { 3.5f }, rows[1]);
         Assert.Throws<IndexOutOfRangeException>(() => StringHelper.decodeTwoDimensionalArray(new[] { 2, 2 }, "1,2,3"));
+    }
+
+    [Fact]
+    public void ShuffleKeepsEveryItemOfALongList()
+    {
+        List<int> list = Enumerable.Range(0, 300).ToList();
+        Ends(() => { list.Shuffle(); return list; });
+
+        Assert.Equal(Enumerable.Range(0, 300), list.Order());
     }
 
     [Fact]
