@@ -18,9 +18,9 @@ public class PatternArray {
 			return arrayPattern;
 		}
 		
-		// Integer division, so hz 7 at 60 fps steps every 8 frames; hz above fps gives zero and
-		// loops forever.
-		int timeToSkip = fps / hz;
+		// Integer division, so hz 7 at 60 fps steps every 8 frames; hz above fps steps every
+		// frame.
+		int timeToSkip = Math.Max(1, fps / hz);
 		
 		for (int i = 0; i < addTo; i += timeToSkip)
 		{

@@ -13,9 +13,9 @@ public static class PatternArrayGenerator
 	    if (hz == 0)
 	        return arrayPattern;
 
-	    // Integer division: the step is rounded down, and when hz exceeds fps the step is 0 and
-	    // the loop never advances.
-	    int timeToSkip = fps / hz;
+	    // Integer division: the step is rounded down, and when hz exceeds fps the step is 1, so
+	    // every frame is marked.
+	    int timeToSkip = Math.Max(1, fps / hz);
 
 		for (int i = 0; i < addTo; i += timeToSkip)
 		{

@@ -23,6 +23,7 @@ public class RuleTests
         {
             Assert.Equal(Enumerable.Range(0, 120).Select(i => i % 4 == 0 ? 1 : 0), make(15, 2, 60));
             Assert.Equal(new int[60], make(0, 1, 60));
+            Assert.Equal(Enumerable.Repeat(1, 60), Ends(() => make(90, 1, 60)));
         }
     }
 
