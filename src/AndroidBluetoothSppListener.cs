@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -54,8 +55,8 @@ public class AndroidBluetoothSppListener : MonoBehaviour {
 
                 Main.mfssvepParam.RecordingFileName = args[1];
                 Main.mfssvepParam.EpochDurationSec = int.Parse(args[2]);
-                Main.mfssvepParam.RestingDurationMinSec = float.Parse(args[3]);
-                Main.mfssvepParam.RestingDurationMaxSec = float.Parse(args[4]);
+                Main.mfssvepParam.RestingDurationMinSec = float.Parse(args[3], CultureInfo.InvariantCulture);
+                Main.mfssvepParam.RestingDurationMaxSec = float.Parse(args[4], CultureInfo.InvariantCulture);
                 Main.mfssvepParam.RepeatCount = int.Parse(args[5]);
                 Main.mfssvepParam.StimuliDirection = args[6];
                 
@@ -69,13 +70,13 @@ public class AndroidBluetoothSppListener : MonoBehaviour {
                 Main.mfssvepParam.freqPerRingPerSector = StringHelper.decodeArrayToFloat(args[11]);
 
                 Main.mfssvepParam.totalFramesNumber = int.Parse(args[12]);
-                Main.mfssvepParam.ScreenRefreshRate = float.Parse(args[13]);
+                Main.mfssvepParam.ScreenRefreshRate = float.Parse(args[13], CultureInfo.InvariantCulture);
                 Main.mfssvepParam.stimuliBrightness = int.Parse(args[14]);
 
-                Main.mfssvepParam.LeftEyeXPosOffset = float.Parse(args[15]);
-                Main.mfssvepParam.LeftEyeYPosOffset = float.Parse(args[16]);
-                Main.mfssvepParam.RightEyeXPosOffset = float.Parse(args[17]);
-                Main.mfssvepParam.RightEyeYPosOffset = float.Parse(args[18]);
+                Main.mfssvepParam.LeftEyeXPosOffset = float.Parse(args[15], CultureInfo.InvariantCulture);
+                Main.mfssvepParam.LeftEyeYPosOffset = float.Parse(args[16], CultureInfo.InvariantCulture);
+                Main.mfssvepParam.RightEyeXPosOffset = float.Parse(args[17], CultureInfo.InvariantCulture);
+                Main.mfssvepParam.RightEyeYPosOffset = float.Parse(args[18], CultureInfo.InvariantCulture);
 
 
                 for (int i = 0; i < Main.mfssvepParam.totalSectorNumInEachRing.Length; i++)
@@ -116,19 +117,19 @@ public class AndroidBluetoothSppListener : MonoBehaviour {
 
                 Main.contrastGaborParam.RecordingFileName = args[1];
                 Main.contrastGaborParam.EpochDurationSec = int.Parse(args[2]);
-                Main.contrastGaborParam.RestingDurationMinSec = float.Parse(args[3]);
-                Main.contrastGaborParam.RestingDurationMaxSec = float.Parse(args[4]);
+                Main.contrastGaborParam.RestingDurationMinSec = float.Parse(args[3], CultureInfo.InvariantCulture);
+                Main.contrastGaborParam.RestingDurationMaxSec = float.Parse(args[4], CultureInfo.InvariantCulture);
                 Main.contrastGaborParam.RepeatCount = int.Parse(args[5]);
                 Main.contrastGaborParam.StimuliDirection = args[6];
                 Main.contrastGaborParam.IsCalibrateInterpupilDistance = bool.Parse(args[7]);
 
-                Main.contrastGaborParam.LeftEyeXPosOffset = float.Parse(args[8]);
-                Main.contrastGaborParam.LeftEyeYPosOffset = float.Parse(args[9]);
-                Main.contrastGaborParam.RightEyeXPosOffset = float.Parse(args[10]);
-                Main.contrastGaborParam.RightEyeYPosOffset = float.Parse(args[11]);
+                Main.contrastGaborParam.LeftEyeXPosOffset = float.Parse(args[8], CultureInfo.InvariantCulture);
+                Main.contrastGaborParam.LeftEyeYPosOffset = float.Parse(args[9], CultureInfo.InvariantCulture);
+                Main.contrastGaborParam.RightEyeXPosOffset = float.Parse(args[10], CultureInfo.InvariantCulture);
+                Main.contrastGaborParam.RightEyeYPosOffset = float.Parse(args[11], CultureInfo.InvariantCulture);
 
-                Main.contrastGaborParam.cpd = float.Parse(args[12]);
-                Main.contrastGaborParam.orientation = float.Parse(args[13]);
+                Main.contrastGaborParam.cpd = float.Parse(args[12], CultureInfo.InvariantCulture);
+                Main.contrastGaborParam.orientation = float.Parse(args[13], CultureInfo.InvariantCulture);
 
 
                 //save configuration to static vars
@@ -152,10 +153,10 @@ public class AndroidBluetoothSppListener : MonoBehaviour {
                 Main.mfssvepValidateParam.StimuliDirection = args[1];
                 Main.mfssvepValidateParam.IsCalibrateInterpupilDistance = bool.Parse(args[2]);
 
-                Main.mfssvepValidateParam.LeftEyeXPosOffset = float.Parse(args[3]);
-                Main.mfssvepValidateParam.LeftEyeYPosOffset = float.Parse(args[4]);
-                Main.mfssvepValidateParam.RightEyeXPosOffset = float.Parse(args[5]);
-                Main.mfssvepValidateParam.RightEyeYPosOffset = float.Parse(args[6]);
+                Main.mfssvepValidateParam.LeftEyeXPosOffset = float.Parse(args[3], CultureInfo.InvariantCulture);
+                Main.mfssvepValidateParam.LeftEyeYPosOffset = float.Parse(args[4], CultureInfo.InvariantCulture);
+                Main.mfssvepValidateParam.RightEyeXPosOffset = float.Parse(args[5], CultureInfo.InvariantCulture);
+                Main.mfssvepValidateParam.RightEyeYPosOffset = float.Parse(args[6], CultureInfo.InvariantCulture);
 
                 //clear data before loading new scene!!
                 Main.bluetoothSppServer.Call("ClearData");
@@ -170,10 +171,10 @@ public class AndroidBluetoothSppListener : MonoBehaviour {
                 Main.phoneDialParam.StimuliDirection = args[1];
                 Main.phoneDialParam.IsCalibrateInterpupilDistance = bool.Parse(args[2]);
 
-                Main.phoneDialParam.LeftEyeXPosOffset = float.Parse(args[3]);
-                Main.phoneDialParam.LeftEyeYPosOffset = float.Parse(args[4]);
-                Main.phoneDialParam.RightEyeXPosOffset = float.Parse(args[5]);
-                Main.phoneDialParam.RightEyeYPosOffset = float.Parse(args[6]);
+                Main.phoneDialParam.LeftEyeXPosOffset = float.Parse(args[3], CultureInfo.InvariantCulture);
+                Main.phoneDialParam.LeftEyeYPosOffset = float.Parse(args[4], CultureInfo.InvariantCulture);
+                Main.phoneDialParam.RightEyeXPosOffset = float.Parse(args[5], CultureInfo.InvariantCulture);
+                Main.phoneDialParam.RightEyeYPosOffset = float.Parse(args[6], CultureInfo.InvariantCulture);
 
                 //clear data before loading new scene!!
                 Main.bluetoothSppServer.Call("ClearData");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -211,8 +212,8 @@ public class GaborController : MonoBehaviour
 				// Cleared before parsing, so the command runs once and not on every frame, even when
 				// float.Parse throws on malformed text or fewer than two parameters.
 				Main.bluetoothSppServer.Call("ClearData");
-				float xPos = float.Parse(args[0]);
-				float yPos = float.Parse(args[1]);
+				float xPos = float.Parse(args[0], CultureInfo.InvariantCulture);
+				float yPos = float.Parse(args[1], CultureInfo.InvariantCulture);
 
 				print("left eye xPos: " + xPos);
 				print("left eye yPos: " + yPos);
@@ -223,8 +224,8 @@ public class GaborController : MonoBehaviour
 			{
 				args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
 				Main.bluetoothSppServer.Call("ClearData");
-				float xPos = float.Parse(args[0]);
-				float yPos = float.Parse(args[1]);
+				float xPos = float.Parse(args[0], CultureInfo.InvariantCulture);
+				float yPos = float.Parse(args[1], CultureInfo.InvariantCulture);
 
 				print("right eye xPos: " + xPos);
 				print("right eye yPos: " + yPos);

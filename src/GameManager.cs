@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -128,8 +129,8 @@ public class GameManager : MonoBehaviour
                 args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
                 Main.bluetoothSppServer.Call("ClearData");
 
-                float xPos = float.Parse(args[0]);
-                float yPos = float.Parse(args[1]);
+                float xPos = float.Parse(args[0], CultureInfo.InvariantCulture);
+                float yPos = float.Parse(args[1], CultureInfo.InvariantCulture);
 
                 print("left eye xPos: " + xPos);
                 print("left eye yPos: " + yPos);
@@ -141,8 +142,8 @@ public class GameManager : MonoBehaviour
                 args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
                 Main.bluetoothSppServer.Call("ClearData");
 
-                float xPos = float.Parse(args[0]);
-                float yPos = float.Parse(args[1]);
+                float xPos = float.Parse(args[0], CultureInfo.InvariantCulture);
+                float yPos = float.Parse(args[1], CultureInfo.InvariantCulture);
 
                 print("right eye xPos: " + xPos);
                 print("right eye yPos: " + yPos);

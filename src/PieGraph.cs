@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
@@ -318,8 +319,8 @@ public class PieGraph : MonoBehaviour
                 // when float.Parse throws on text that is not a number or on fewer than two arguments.
                 Main.bluetoothSppServer.Call("ClearData");
 
-                float xPos = float.Parse(args[0]);
-                float yPos = float.Parse(args[1]);
+                float xPos = float.Parse(args[0], CultureInfo.InvariantCulture);
+                float yPos = float.Parse(args[1], CultureInfo.InvariantCulture);
 
                 print("left eye xPos: " + xPos);
                 print("left eye yPos: " + yPos);
@@ -331,8 +332,8 @@ public class PieGraph : MonoBehaviour
                 args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
                 Main.bluetoothSppServer.Call("ClearData");
 
-                float xPos = float.Parse(args[0]);
-                float yPos = float.Parse(args[1]);
+                float xPos = float.Parse(args[0], CultureInfo.InvariantCulture);
+                float yPos = float.Parse(args[1], CultureInfo.InvariantCulture);
 
                 print("right eye xPos: " + xPos);
                 print("right eye yPos: " + yPos);

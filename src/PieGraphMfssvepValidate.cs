@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -1088,8 +1089,8 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                 Main.bluetoothSppServer.Call("ClearData");
                 // Both parameters must parse as floats. Anything else makes float.Parse throw, and
                 // the rest of this frame's update is skipped.
-                float xPosOffset = float.Parse(args[0]);
-                float yPosOffset = float.Parse(args[1]);
+                float xPosOffset = float.Parse(args[0], CultureInfo.InvariantCulture);
+                float yPosOffset = float.Parse(args[1], CultureInfo.InvariantCulture);
 
                 print("left eye xPos: " + xPosOffset);
                 print("left eye yPos: " + yPosOffset);
@@ -1101,8 +1102,8 @@ public class PieGraphMfssvepValidate : MonoBehaviour
             {
                 args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
                 Main.bluetoothSppServer.Call("ClearData");
-                float xPosOffset = float.Parse(args[0]);
-                float yPosOffset = float.Parse(args[1]);
+                float xPosOffset = float.Parse(args[0], CultureInfo.InvariantCulture);
+                float yPosOffset = float.Parse(args[1], CultureInfo.InvariantCulture);
 
                 print("right eye xPos: " + xPosOffset);
                 print("right eye yPos: " + yPosOffset);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 public class StringHelper : MonoBehaviour {
@@ -23,7 +24,8 @@ public class StringHelper : MonoBehaviour {
     }
 
     /// <summary>
-    /// Same trailing-comma rule as decodeArrayToInt; float.Parse follows the current culture.
+    /// Same trailing-comma rule as decodeArrayToInt; values are read with a dot for the decimal
+    /// point, whatever the device's culture.
     /// </summary>
     public static float[] decodeArrayToFloat(string str)
     {
@@ -33,7 +35,7 @@ public class StringHelper : MonoBehaviour {
 		
 		for (int i = 0; i < tokens.Length-1; i++)
 		{
-		    strToFloat[i] = float.Parse(tokens[i].Trim());
+		    strToFloat[i] = float.Parse(tokens[i].Trim(), CultureInfo.InvariantCulture);
 		}
 		
 		return strToFloat;

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using Xunit.Sdk;
 
 /// <summary>Runs the player's own scenes with frames stepped and no pacing, reading what they print.</summary>
 static class Play
@@ -63,5 +66,25 @@ static class Play
     public static IEnumerable<T> All<T>(string name)
     {
         return Engine.scene.Where(o => o.name == name).SelectMany(o => o.components.OfType<T>());
+    }
+}
+
+/// <summary>Runs a test under a culture that writes decimals with a comma and groups thousands with a dot, as a phone's locale may.</summary>
+class CommaDecimalsAttribute : BeforeAfterTestAttribute
+{
+    private CultureInfo before;
+
+    public override void Before(MethodInfo methodUnderTest)
+    {
+        before = CultureInfo.CurrentCulture;
+        CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+    }
+
+    public override void After(MethodInfo methodUnderTest)
+    {
+        CultureInfo.CurrentCulture = before;
     }
 }

@@ -19,6 +19,7 @@ public class PlayerTests
     }
 
     [Fact]
+    [CommaDecimals]
     public void BlankReadsEverySixtyFramesAndSendsEachTestToItsSceneWithItsParameters()
     {
         Play.Start("Blank");
@@ -105,6 +106,7 @@ public class PlayerTests
     [InlineData("start_stimuli contrast_sensitivity_gabor rec 1 1 1 1 left false 0 0 0 0 1.0 90", "gabor_patch")]
     [InlineData("start_stimuli mfssvep_validate left false 0 0 0 0", "Canvas")]
     [InlineData("start_stimuli phone_dial left false 0 0 0 0", "Canvas")]
+    [CommaDecimals]
     public void EyePositionMessagesMoveTheStimulusAndStopReturnsToBlank(string start, string stimulus)
     {
         Play.Start("Blank");

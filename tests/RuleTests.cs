@@ -48,6 +48,7 @@ public class RuleTests
     }
 
     [Fact]
+    [CommaDecimals]
     public void ArrayDecodersDropTheTokenAfterTheLastComma()
     {
         Assert.Equal(new[] { 4, 8 }, StringHelper.decodeArrayToInt("4, 8,"));
