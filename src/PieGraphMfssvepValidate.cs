@@ -1483,9 +1483,9 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                                     }
 
                                     // The peripheral sub-state machine runs only after
-                                    // RenderTargetStimuli has drawn this frame. Its "continue"
-                                    // re-enters STIMULI, which renders the wedges again before the
-                                    // targets are shown.
+                                    // RenderTargetStimuli has drawn this frame. A sub-state change
+                                    // goes straight on to the new sub-state's case, so the wedges
+                                    // are drawn once in that frame.
                                     switch (this.mSubState)
                                     {
                                         case SubState.STIMULI_PERIPHERAL_IDLE:
@@ -1497,7 +1497,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                                                 this.frameCounter <= peripheralEndFrame)
                                             {
                                                 ChangeSubState(SubState.STIMULI_PERIPHERAL_START);
-                                                continue;
+                                                goto case SubState.STIMULI_PERIPHERAL_START;
                                             }
 
                                             break;
@@ -1512,7 +1512,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                                             if (this.frameCounter > peripheralEndFrame)
                                             {
                                                 ChangeSubState(SubState.STIMULI_PERIPHERAL_END);
-                                                continue;
+                                                goto case SubState.STIMULI_PERIPHERAL_END;
                                             }
 
                                             break;
@@ -1620,7 +1620,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                                                     this.frameCounter <= peripheralEndFrame)
                                                 {
                                                     ChangeSubState(SubState.STIMULI_PERIPHERAL_START);
-                                                    continue;
+                                                    goto case SubState.STIMULI_PERIPHERAL_START;
                                                 }
 
                                                 break;
@@ -1635,7 +1635,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                                                 if (this.frameCounter > peripheralEndFrame)
                                                 {
                                                     ChangeSubState(SubState.STIMULI_PERIPHERAL_END);
-                                                    continue;
+                                                    goto case SubState.STIMULI_PERIPHERAL_END;
                                                 }
 
                                                 break;
@@ -1730,7 +1730,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                                                     this.frameCounter <= peripheralEndFrame)
                                                 {
                                                     ChangeSubState(SubState.STIMULI_PERIPHERAL_START);
-                                                    continue;
+                                                    goto case SubState.STIMULI_PERIPHERAL_START;
                                                 }
 
                                                 break;
@@ -1745,7 +1745,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                                                 if (this.frameCounter > peripheralEndFrame)
                                                 {
                                                     ChangeSubState(SubState.STIMULI_PERIPHERAL_END);
-                                                    continue;
+                                                    goto case SubState.STIMULI_PERIPHERAL_END;
                                                 }
 
                                                 break;
@@ -1872,13 +1872,19 @@ public class PieGraphMfssvepValidate : MonoBehaviour
     }
 
     /// <summary>
-    /// The frame logger exists only when LOG_FRAME_UPDATE was true at Start.
+    /// The frame logger exists only when LOG_FRAME_UPDATE was true at Start. The event file is
+    /// closed here when the session is left before its END branch closed it.
     /// </summary>
     void OnDestroy()
     {
         if (frameUpdateTimeLogger != null)
         {
             frameUpdateTimeLogger.CloseLog();
+        }
+
+        if (this.mSuperState != SuperState.POST_END)
+        {
+            evWriter.Close();
         }
     }
 
