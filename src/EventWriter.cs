@@ -50,9 +50,9 @@ public class EventWriter
     {
         int eventCode = EventHelper.GetEventCode(myEvent);
         DateTime t = DateTime.Now;
-        // The file timestamp uses local time and appends the milliseconds after a colon, because
-        // DateTime's default format omits them.
-        string timeString = t + ":" + t.Millisecond;
+        // The file timestamp uses local time and appends the milliseconds, three digits, after a
+        // colon, because DateTime's default format omits them.
+        string timeString = t + ":" + t.Millisecond.ToString("D3");
 
         string logMsg = "Event=" + myEvent + ", Event code=" + eventCode;
 

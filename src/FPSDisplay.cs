@@ -7,7 +7,7 @@ public class FPSDisplay : MonoBehaviour
     void Update()
     {
         deltaTime += (Time.deltaTime - deltaTime) * 0.1f;
-        if (deltaTime > 20)
+        if (deltaTime * 1000.0f > 20)
             print("Frame drop: " + deltaTime);
     }
 

@@ -69,7 +69,7 @@ public class Main : MonoBehaviour {
         if (_framecounter++ % 60 != 0)
             return;
 
-        _framecounter = 0; //no worries about overflow
+        _framecounter = 1; //no worries about overflow
 
         //treatment
         hasReceivedData = Main.bluetoothSppServer.Call<bool>("HasData");

@@ -32,7 +32,8 @@ public class NtpClient : MonoBehaviour
         IPEndPoint ipEndPoint = new IPEndPoint(addresses[0], 123);
 
         //NTP uses UDP
-        Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+        // Disposed when the method is left, also when Receive throws.
+        using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
         // Connecting the UDP socket fixes its peer so that Send and Receive need no endpoint.
         socket.Connect(ipEndPoint);

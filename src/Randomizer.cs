@@ -9,7 +9,7 @@ public static class Randomizer
 	/// </summary>
 	public static void Shuffle<T>(this IList<T> list)
     {
-	    RNGCryptoServiceProvider provider = new RNGCryptoServiceProvider();
+	    using RNGCryptoServiceProvider provider = new RNGCryptoServiceProvider();
 	    int n = list.Count;
 	    while (n > 1)
 	    {
