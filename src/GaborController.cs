@@ -100,14 +100,14 @@ public class GaborController : MonoBehaviour
 				// and phase use two decimals, size and colours none. For cpd index 0 and contrast
 				// step 3 this gives
 				// "gabor-gaussian-<orientation>-385-100.00-0.05-0.00-128-128-128-130-130-130-125-125-125".
-				string spriteCpdFilename = string.Format("{0}-{1:0.00}-{2:0}-{3:0.00}-{4:0.00}-{5:0.00}-128-128-128-{6:0}-{7:0}-{8:0}-{9:0}-{10:0}-{11:0}",
+				string spriteCpdFilename = string.Format(CultureInfo.InvariantCulture, "{0}-{1:0.00}-{2:0}-{3:0.00}-{4:0.00}-{5:0.00}-128-128-128-{6:0}-{7:0}-{8:0}-{9:0}-{10:0}-{11:0}",
 				                                         GABOR_IMAGE_PREFIX, GABOR_IMAGE_ORIENTATION, GABOR_IMAGE_SIZE, GABOR_STANDARD_DEVIATION, GABOR_FREQ_PER_PIXEL, GABOR_PHASE,
 				                                         gaborRgb1[i], gaborRgb1[i], gaborRgb1[i],
 				                                         gaborRgb2[i], gaborRgb2[i], gaborRgb2[i]);
 
 				// The reverse sprite swaps the two colour triples, which gives the opposite phase
 				// of the same grating at the same contrast.
-				string spriteCpdReverseFilename = string.Format("{0}-{1:0.00}-{2:0}-{3:0.00}-{4:0.00}-{5:0.00}-128-128-128-{6:0}-{7:0}-{8:0}-{9:0}-{10:0}-{11:0}",
+				string spriteCpdReverseFilename = string.Format(CultureInfo.InvariantCulture, "{0}-{1:0.00}-{2:0}-{3:0.00}-{4:0.00}-{5:0.00}-128-128-128-{6:0}-{7:0}-{8:0}-{9:0}-{10:0}-{11:0}",
 				                                                GABOR_IMAGE_PREFIX, GABOR_IMAGE_ORIENTATION, GABOR_IMAGE_SIZE, GABOR_STANDARD_DEVIATION, GABOR_FREQ_PER_PIXEL, GABOR_PHASE,
 				                                                gaborRgb2[i], gaborRgb2[i], gaborRgb2[i],
 				                                                gaborRgb1[i], gaborRgb1[i], gaborRgb1[i]);

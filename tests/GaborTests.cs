@@ -16,6 +16,7 @@ public class GaborTests
     }
 
     [Fact]
+    [CommaDecimals]
     public void ContrastTestShowsEachStepsSpriteAndItsReverseOnlyWhileStimulatingThenStops()
     {
         Play.Start("Blank");
