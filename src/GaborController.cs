@@ -67,11 +67,9 @@ public class GaborController : MonoBehaviour
 		// reaches this frame rate.
 		Application.targetFrameRate = FPS;
 
-		GameObject temp = GameObject.Find("gabor_patch_bg");
-		gaborBg = temp.GetComponent<GaborControllerBg> ();
+		gaborBg = GameObject.Find("gabor_patch_bg").GetComponent<GaborControllerBg> ();
 
-		GameObject temp2 = GameObject.Find("photosensor_patch");
-		photosensorPatch = temp2.GetComponent<PhotosensorPatch> ();
+		photosensorPatch = GameObject.Find("photosensor_patch").GetComponent<PhotosensorPatch> ();
 
 		print("Total gabor images: " + TOTAL_GABOR_PATCH_NUM);
 
