@@ -185,9 +185,9 @@ public class PieGraph : MonoBehaviour
 
             for (int sector = 0; sector < totalSectorNumArr[ring]; sector++)
             {
-                float values = FULL_CIRCLE_DEGREE / totalSectorNumArr[ring];
+                float sectorAngle = FULL_CIRCLE_DEGREE / totalSectorNumArr[ring];
 
-                print("Instantiating wedge..., values = " + values);
+                print("Instantiating wedge..., values = " + sectorAngle);
 
                 Image wedgeTemp = UnityEngine.Object.Instantiate(wedgePrefab);
 
@@ -195,7 +195,7 @@ public class PieGraph : MonoBehaviour
                 wedgeTemp.color = Color.black;
                 // Each wedge fills an equal share of the circle, e.g. 8 sectors gives a fill of
                 // 0.125 (45 degrees).
-                wedgeTemp.fillAmount = values / FULL_CIRCLE_DEGREE;
+                wedgeTemp.fillAmount = sectorAngle / FULL_CIRCLE_DEGREE;
                 Vector2 wedgeSize = wedgeTemp.rectTransform.sizeDelta;
 
                 wedgeTemp.rectTransform.localScale = new Vector3(wedgeScale, wedgeScale, 1);

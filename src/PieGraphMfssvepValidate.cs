@@ -628,9 +628,9 @@ public class PieGraphMfssvepValidate : MonoBehaviour
             {
                 // The angle of one sector. For 8 sectors it is 45 degrees, so fillAmount is 0.125
                 // and each successive wedge is rotated a further -45 degrees.
-                float FULL_CIRCLE = FULL_CIRCLE_DEGREE / totalSectorNumArr[ringIdx];
+                float sectorAngle = FULL_CIRCLE_DEGREE / totalSectorNumArr[ringIdx];
 
-                print("Instantiating wedge..., values = " + FULL_CIRCLE);
+                print("Instantiating wedge..., values = " + sectorAngle);
 
                 Image segment = Instantiate(wedgePrefab) as Image;
 
@@ -638,7 +638,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
 
                 segment.color = Color.black;
 
-                segment.fillAmount = FULL_CIRCLE / 360;
+                segment.fillAmount = sectorAngle / 360;
 
                 Vector2 sizeCachedDelta = segment.rectTransform.sizeDelta;
 
@@ -1893,11 +1893,11 @@ public class PieGraphMfssvepValidate : MonoBehaviour
     /// </summary>
     void Rotate(Wedge wedge, float velocity)
     {
-        Vector3 depth = (wedge.Image.transform).rotation.eulerAngles;
+        Vector3 imgRotation = wedge.Image.transform.rotation.eulerAngles;
 
-        depth.z += velocity;
+        imgRotation.z += velocity;
 
-        (wedge.Image.transform).rotation = Quaternion.Euler(depth);
+        wedge.Image.transform.rotation = Quaternion.Euler(imgRotation);
     }
 
     /// <summary>
