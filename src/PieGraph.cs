@@ -196,7 +196,6 @@ public class PieGraph : MonoBehaviour
                 // Each wedge fills an equal share of the circle, e.g. 8 sectors gives a fill of
                 // 0.125 (45 degrees).
                 wedgeTemp.fillAmount = sectorAngle / FULL_CIRCLE_DEGREE;
-                Vector2 wedgeSize = wedgeTemp.rectTransform.sizeDelta;
 
                 wedgeTemp.rectTransform.localScale = new Vector3(wedgeScale, wedgeScale, 1);
                 wedgeTemp.transform.rotation = Quaternion.Euler(new Vector3(0, 0, zRot));

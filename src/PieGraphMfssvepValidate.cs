@@ -519,7 +519,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
 
         // One second of samples at FPS. The flicker loops through reset() for as long as a state
         // lasts.
-        RedCenterCrosshairInstance.PatternArray = PatternArrayGenerator.GetPatternArraySineWave((double)this.CENTER_CROSSHAIR_FREQUENCY,
+        RedCenterCrosshairInstance.PatternArray = PatternArrayGenerator.GetPatternArraySineWave(this.CENTER_CROSSHAIR_FREQUENCY,
                                                                                                           1,
                                                                                                           this.FPS,
                                                                                                           false);
@@ -563,8 +563,6 @@ public class PieGraphMfssvepValidate : MonoBehaviour
     {
 
         float offset = 0;
-
-        float valuesSum = 0;
 
         wedgeColor = new Color[16];
 
@@ -632,17 +630,13 @@ public class PieGraphMfssvepValidate : MonoBehaviour
 
                 print("Instantiating wedge..., values = " + sectorAngle);
 
-                Image segment = Instantiate(wedgePrefab) as Image;
+                Image segment = Instantiate(wedgePrefab);
 
                 segment.transform.SetParent(this.transform, false);
 
                 segment.color = Color.black;
 
                 segment.fillAmount = sectorAngle / 360;
-
-                Vector2 sizeCachedDelta = segment.rectTransform.sizeDelta;
-
-                Vector3 sizeCached = segment.rectTransform.localScale;
 
                 segment.rectTransform.localScale = new Vector3(scale, scale, 1);
 
@@ -709,9 +703,9 @@ public class PieGraphMfssvepValidate : MonoBehaviour
                 print("Ring[" + ringIdx + "], Sector[" + sectorIdx + "]: " + frequencies[frequenciesIdx]);
 
                 wedge[ringIdx][sectorIdx].Frequency = frequencies[frequenciesIdx];
-                wedge[ringIdx][sectorIdx].PatternArray = PatternArrayGenerator.GetPatternArraySineWave((double)frequencies[frequenciesIdx],
-                                                                                                       (double)stimuliDuration,
-                                                                                                       (double)fps,
+                wedge[ringIdx][sectorIdx].PatternArray = PatternArrayGenerator.GetPatternArraySineWave(frequencies[frequenciesIdx],
+                                                                                                       stimuliDuration,
+                                                                                                       fps,
                                                                                                        false);
 
                 frequenciesIdx++;
