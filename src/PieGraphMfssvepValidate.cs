@@ -636,7 +636,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
 
                 segment.color = Color.black;
 
-                segment.fillAmount = sectorAngle / 360;
+                segment.fillAmount = sectorAngle / FULL_CIRCLE_DEGREE;
 
                 segment.rectTransform.localScale = new Vector3(scale, scale, 1);
 
@@ -644,7 +644,7 @@ public class PieGraphMfssvepValidate : MonoBehaviour
 
                 // offset is not reset per ring. Each ring's sectors add up to -360 degrees, so
                 // every ring starts at the same orientation.
-                offset -= segment.fillAmount * 360;
+                offset -= segment.fillAmount * FULL_CIRCLE_DEGREE;
 
                 // Every Wedge is a separate component on this object. It wraps its own Image and
                 // carries that image's frequency and pattern.
