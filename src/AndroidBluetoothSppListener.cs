@@ -32,14 +32,12 @@ public class AndroidBluetoothSppListener : MonoBehaviour {
 
         _framecounter = 1; //no worries about overflow
 
-        //treatment
         hasReceivedData = Main.bluetoothSppServer.Call<bool>("HasData");
 
         if (hasReceivedData)
         {
             print("Received data!");
 
-            //treatment
             args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
             print("args received: " + args);
 
@@ -106,7 +104,6 @@ public class AndroidBluetoothSppListener : MonoBehaviour {
                 //clear data before loading new scene!!
                 Main.bluetoothSppServer.Call("ClearData");
 
-                //treatment
                 print("Loading mfssvep scene...");
                 SceneManager.LoadScene("level01"); //load MFSSVEP
 
@@ -143,7 +140,6 @@ public class AndroidBluetoothSppListener : MonoBehaviour {
                 //clear data before loading new scene!!
                 Main.bluetoothSppServer.Call("ClearData");
 
-                //treatment
                 print("Loading gabor scene...");
                 SceneManager.LoadScene("gabor-canvas"); //load Contrast Sensitivity
             }
@@ -161,7 +157,6 @@ public class AndroidBluetoothSppListener : MonoBehaviour {
                 //clear data before loading new scene!!
                 Main.bluetoothSppServer.Call("ClearData");
 
-                //treatment
                 print("Loading mfssvep validate scene...");
                 SceneManager.LoadScene("android-mfssvep-validate"); //mfssvep validate
 
@@ -179,7 +174,6 @@ public class AndroidBluetoothSppListener : MonoBehaviour {
                 //clear data before loading new scene!!
                 Main.bluetoothSppServer.Call("ClearData");
 
-                //treatment
                 print("Loading phone dial scene...");
                 SceneManager.LoadScene("android_phonedial_80px_scaledToTablet"); //phone dial scene
 

@@ -52,11 +52,9 @@ public class Main : MonoBehaviour {
 
         bluetoothSppServer = new AndroidJavaClass ("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
         
-        //treatment
         bool initResult = Main.bluetoothSppServer.Call<bool> ("InitBluetoothSppServer");
         print ("init bluetooth spp server result: " + initResult);
         
-        //treatment
         print ("Loading Blank placeholder scene...");
         SceneManager.LoadScene ("Blank"); //load blank scene so our param is not overwritten & reset
     }
@@ -71,14 +69,12 @@ public class Main : MonoBehaviour {
 
         _framecounter = 1; //no worries about overflow
 
-        //treatment
         hasReceivedData = Main.bluetoothSppServer.Call<bool>("HasData");
 
         if (hasReceivedData)
         {
             print("Received data!");
 
-            //treatment
             args = Main.bluetoothSppServer.Call<string[]>("GetVisualStimuliParam");
             print("args received: " + args);
 
@@ -107,7 +103,6 @@ public class Main : MonoBehaviour {
                 mfssvepParam.RightEyeXPosOffset = float.Parse(args[16]);
                 mfssvepParam.RightEyeYPosOffset = float.Parse(args[17]);
 
-                //treatment
                 print("Loading mfssvep scene...");
                 SceneManager.LoadScene("level01"); //load MFSSVEP
             }
@@ -126,7 +121,6 @@ public class Main : MonoBehaviour {
                 //clear data before loading new scene!!
                 Main.bluetoothSppServer.Call("ClearData");
 
-                //treatment
                 print("Loading gabor scene...");
                 SceneManager.LoadScene("gabor"); //load Contrast Sensitivity
             }
