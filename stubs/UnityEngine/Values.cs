@@ -1,22 +1,10 @@
-// Stand-in for Unity's value types (Vector2, Vector3, Quaternion, Color, Rect, Mathf, Random,
+// Stand-in for Unity's value types (Vector3, Quaternion, Color, Rect, Mathf, Random,
 // RangeAttribute): only the members that src/ uses.
 using System;
 using System.Globalization;
 
 namespace UnityEngine
 {
-    public struct Vector2
-    {
-        public float x;
-        public float y;
-
-        public Vector2(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-        }
-    }
-
     public struct Vector3
     {
         public float x;
